@@ -7,11 +7,11 @@ namespace Brireren.GOT.Tests
 
     public class LicenseManagerTests
     {
-        private static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-        private static readonly string Yesterday = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
-        private readonly Vendor vendor = new Vendor();
+        private static readonly Vendor vendor = new Vendor();
 
-        private LicenseManager Check(string path)
+        private static string Day(int fromToday) => DateTime.Today.AddDays(fromToday).ToString("yyyy-MM-dd");
+
+        private static LicenseManager Check(string path)
         {
             var manager = new LicenseManager { PublicKey = vendor.PublicKey, PathToLicenseFile = path };
             manager.Inititalize();
@@ -46,7 +46,7 @@ namespace Brireren.GOT.Tests
         [Fact]
         public void ExpiresComesFromTheLicence()
         {
-            var manager = Check(vendor.Sign(null, "Expires", DateTime.Today.AddDays(10).ToString("yyyy-MM-dd")));
+            var manager = Check(vendor.Sign(null, "Expires", Day(10)));
             Assert.Equal(DateTime.Today.AddDays(10), manager.Expires);
             Assert.InRange(manager.DaysUntilExpires.Value, 9, 10);
 
@@ -80,16 +80,16 @@ namespace Brireren.GOT.Tests
         [Fact]
         public void ExpiryHasOneDayOfGrace()
         {
-            Assert.Equal(Status.LicenseValid, Check(vendor.Sign(null, "Expires", Today)).Status);
-            Assert.Equal(Status.LicenseExpired, Check(vendor.Sign(null, "Expires", Yesterday)).Status);
+            Assert.Equal(Status.LicenseValid, Check(vendor.Sign(null, "Expires", Day(0))).Status);
+            Assert.Equal(Status.LicenseExpired, Check(vendor.Sign(null, "Expires", Day(-1))).Status);
         }
 
         [Fact]
         public void PageLimitRules()
         {
             Assert.Equal(0, Check(vendor.Sign(null, "Customer", "Acme")).PageLimit);
-            Assert.Equal(7, Check(vendor.Sign(null, "Expires", Yesterday, "PageLimit", "7")).PageLimit);
-            Assert.Equal(2, Check(vendor.Sign(null, "Expires", Yesterday)).PageLimit);
+            Assert.Equal(7, Check(vendor.Sign(null, "Expires", Day(-1), "PageLimit", "7")).PageLimit);
+            Assert.Equal(2, Check(vendor.Sign(null, "Expires", Day(-1))).PageLimit);
         }
 
         [Fact]

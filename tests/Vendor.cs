@@ -10,9 +10,9 @@ namespace Brireren.GOT.Tests
     /// </summary>
     public class Vendor
     {
-        public RSACryptoServiceProvider Key { get; } = new RSACryptoServiceProvider(2048);
+        private readonly RSACryptoServiceProvider key = new RSACryptoServiceProvider(2048);
 
-        public string PublicKey { get { return Key.ToXmlString(false); } }
+        public string PublicKey { get { return key.ToXmlString(false); } }
 
         /// <summary>
         /// Writes a signed License document with the given child elements to path (a new temp file when null)
@@ -24,7 +24,7 @@ namespace Brireren.GOT.Tests
             for (int i = 0; i < nameValues.Length; i += 2)
                 doc.DocumentElement.AppendChild(doc.CreateElement(nameValues[i])).InnerText = nameValues[i + 1];
 
-            var signedXml = new SignedXml(doc) { SigningKey = Key };
+            var signedXml = new SignedXml(doc) { SigningKey = key };
             var reference = new Reference { Uri = "" };
             reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
             signedXml.AddReference(reference);
